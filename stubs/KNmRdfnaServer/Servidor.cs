@@ -20,7 +20,7 @@ namespace KNmRdfnaServer
         {
             string direccion = "net.tcp://" + (args.Length > 0 ? args[0] : "localhost:8523") + "/KNmRdfnaWCF";
             ServiceHost host = new ServiceHost(typeof(Servidor));
-            host.AddServiceEndpoint(typeof(IKNmRdfnaWCF), new NetTcpBinding(SecurityMode.None), direccion);
+            host.AddServiceEndpoint(typeof(IKNmRdfnaWCF), new NetTcpBinding(SecurityMode.Transport), direccion);
             host.Open();
             Console.WriteLine("KNmRdfnaServer escuchando en " + direccion);
             Thread.Sleep(Timeout.Infinite);
