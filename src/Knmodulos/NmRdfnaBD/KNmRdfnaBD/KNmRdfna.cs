@@ -75,7 +75,7 @@ namespace KNmRdfnaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object b = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -84,7 +84,7 @@ namespace KNmRdfnaBD
                 else
                     return (b);
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object c = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -122,14 +122,14 @@ namespace KNmRdfnaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object c = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParms, ref OwnerData);
                 Params = "";
                 return (c);
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object d = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParms, ref OwnerData);
@@ -161,7 +161,7 @@ namespace KNmRdfnaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return (this.com.AS_DataRequest(ProviderName, Parms));
@@ -186,7 +186,7 @@ namespace KNmRdfnaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return (this.com.AS_GetProviderNames());
@@ -210,7 +210,7 @@ namespace KNmRdfnaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return (this.com.AS_GetParams(ProviderName, ref OwnerData));
@@ -234,7 +234,7 @@ namespace KNmRdfnaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return (this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData));
@@ -488,7 +488,7 @@ namespace KNmRdfnaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object[] pDataInternalIN1 = (object[])pDataIN;
@@ -498,7 +498,7 @@ namespace KNmRdfnaBD
                 pDataOUT = pDataInternalOUT1;
                 return retval1;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object[] pDataInternalIN2 = (object[])pDataIN;
