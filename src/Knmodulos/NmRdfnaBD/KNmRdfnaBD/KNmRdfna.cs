@@ -278,10 +278,8 @@ namespace KNmRdfnaBD
             try
             {
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
-
                 object[] pDataOUT;
-                int retVal = this.com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int retVal = this.com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return retVal;
             }
@@ -398,9 +396,8 @@ namespace KNmRdfnaBD
         {
             try
             {
-                object[] pDataIN = (object[])pArrPrograma;
                 object[] pDataOUTinternal;
-                com.BuscarPathProgramaArreglo(pDataIN, pStParams, pStTipUsua, pStCodUsua, out pDataOUTinternal);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTinternal);
                 pDataOUT = pDataOUTinternal;
             }
             catch (FaultException ex)
@@ -423,12 +420,9 @@ namespace KNmRdfnaBD
 
         public int GenerarRMT(Object pDataIN)
         {
-            int retval;
             try
             {
-                object[] pDataInternalIN = (object[])pDataIN;
-                retval = com.GenerarRMT(pDataInternalIN);
-                return retval;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -452,8 +446,7 @@ namespace KNmRdfnaBD
         {
             try
             {
-                object[] pDataInternalIN = (object[])pDataIN;
-                com.AsignaEmpresa(pDataInternalIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -474,13 +467,11 @@ namespace KNmRdfnaBD
         }
         public int EjecutarSQL(Object pDataIN, out Object pDataOUT, out string pStError)
         {
-            object[] pDataInternalIN;
             object[] pDataInternalOUT;
             int retval;
             try
             {
-                pDataInternalIN = (object[])pDataIN;
-                retval = com.EjecutarSQL(pDataInternalIN, out pDataInternalOUT, out pStError);
+                retval = com.EjecutarSQL((object[])pDataIN, out pDataInternalOUT, out pStError);
                 pDataOUT = pDataInternalOUT;
                 return retval;
             }
@@ -491,22 +482,16 @@ namespace KNmRdfnaBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object[] pDataInternalIN1 = (object[])pDataIN;
-                object[] pDataInternalOUT1;
-                int retval1;
-                retval1 = com.EjecutarSQL(pDataInternalIN1, out pDataInternalOUT1, out pStError);
-                pDataOUT = pDataInternalOUT1;
-                return retval1;
+                retval = com.EjecutarSQL((object[])pDataIN, out pDataInternalOUT, out pStError);
+                pDataOUT = pDataInternalOUT;
+                return retval;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                object[] pDataInternalIN2 = (object[])pDataIN;
-                object[] pDataInternalOUT2;
-                int retval2;
-                retval2 = com.EjecutarSQL(pDataInternalIN2, out pDataInternalOUT2, out pStError);
-                pDataOUT = pDataInternalOUT2;
-                return retval2;
+                retval = com.EjecutarSQL((object[])pDataIN, out pDataInternalOUT, out pStError);
+                pDataOUT = pDataInternalOUT;
+                return retval;
             }
             catch (Exception ex)
             {
