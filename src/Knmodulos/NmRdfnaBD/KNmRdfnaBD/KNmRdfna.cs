@@ -65,11 +65,11 @@ namespace KNmRdfnaBD
         {
             try
             {
-                object a = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (a == null)
+                object resultado = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                     return System.DBNull.Value;
                 else
-                    return (a);
+                    return (resultado);
             }
             catch (FaultException ex)
             {
@@ -78,20 +78,20 @@ namespace KNmRdfnaBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object b = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (b == null)
+                object resultado = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                     return System.DBNull.Value;
                 else
-                    return (b);
+                    return (resultado);
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                object c = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (c == null)
+                object resultado = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                     return System.DBNull.Value;
                 else
-                    return (c);
+                    return (resultado);
             }
             catch (Exception ex)
             {
@@ -125,16 +125,16 @@ namespace KNmRdfnaBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object c = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParms, ref OwnerData);
+                object rs = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParms, ref OwnerData);
                 Params = "";
-                return (c);
+                return (rs);
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                object d = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParms, ref OwnerData);
+                object rs = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParms, ref OwnerData);
                 Params = "";
-                return (d);
+                return (rs);
             }
             catch (Exception ex)
             {
